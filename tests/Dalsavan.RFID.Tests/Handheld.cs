@@ -11,7 +11,8 @@ namespace Dalsavan.RFID.Tests
 {
     /// <summary>
     /// The handheld that the tests run on: Mono's registry in a fresh temporary folder, and a
-    /// temporary current folder, where "\Windows\rfid.dll" is a plain file name.
+    /// temporary current folder, where "\Windows\rfid.dll" is a plain file name. The coredll
+    /// stand-in has loaded RFD1 (reader on COM3), RFD2 (COM5) and RFD3 (no reader).
     /// </summary>
     internal static class Handheld
     {
@@ -25,6 +26,7 @@ namespace Dalsavan.RFID.Tests
             Environment.SetEnvironmentVariable( "MONO_REGISTRY_PATH", Path.Combine( folder, "registry" ) );
             Directory.SetCurrentDirectory( folder );
             File.WriteAllText( "\\Windows\\rfid.dll", string.Empty );
+            Environment.SetEnvironmentVariable( "COREDLL_DEVICES", "RFD1=3,RFD2=5,RFD3" );
         }
 
         /// <summary>
@@ -38,6 +40,22 @@ namespace Dalsavan.RFID.Tests
                 for ( int i = 0; i < namesAndValues.Length; i += 2 )
                     root.SetValue( ( string )namesAndValues[i], namesAndValues[i + 1] );
             }
+        }
+
+        public static void Without( string key, string name )
+        {
+            using ( RegistryKey root = Registry.LocalMachine.OpenSubKey( SettingsKey + key, true ) )
+                root.DeleteValue( name );
+        }
+
+        public static void AssertCode( RFIDDriverMessages expected, Action action )
+        {
+            Assert.Equal( expected, Assert.Throws<RFIDDriverException>( action ).RFIDDriverMessage );
+        }
+
+        public static void AssertCode( RFIDDriverMessages expected, Func<object> getter )
+        {
+            Assert.Equal( expected, Assert.Throws<RFIDDriverException>( getter ).RFIDDriverMessage );
         }
     }
 }
