@@ -66,6 +66,7 @@ static int find_device(const char *name, int *port)
     int place = 1;
 
     while (entry != NULL && *entry != 0) {
+        /* The name ends at '=', ',' or the end of the list (strchr also finds the '\0'). */
         if (strncmp(entry, name, length) == 0 && strchr("=,", entry[length]) != NULL) {
             *port = entry[length] == '=' ? atoi(entry + length + 1) : 0;
             return place;

@@ -16,11 +16,12 @@ namespace RFIDInfo
                 RFIDDriver driver = args.Length == 0 ? new RFIDDriver() : new RFIDDriver( int.Parse( args[0] ) );
 
                 Console.WriteLine( "LibraryVersion: " + driver.LibraryVersion );
-                Console.WriteLine( "IsInstalled: " + driver.IsInstalled );
+                bool installed = driver.IsInstalled;
+                Console.WriteLine( "IsInstalled: " + installed );
                 foreach ( string info in driver.GetInfos() )
                     Console.WriteLine( info );
 
-                if ( driver.IsInstalled == true )
+                if ( installed == true )
                 {
                     Console.WriteLine( "Reference: " + driver.Reference );
                     Console.WriteLine( "Frequency: " + driver.Frequency );
