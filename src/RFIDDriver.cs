@@ -169,6 +169,9 @@ namespace Dalsavan.RFID
         [DllImport( "coredll.dll" )]
         private static extern bool CloseHandle( IntPtr hObject );
 
+        [DllImport( "coredll.dll" )]
+        private static extern bool FindClose( IntPtr hFindFile );
+
         [DllImport( "coredll.dll", SetLastError = true )]
         private static extern int GetLastError();
         #endregion
@@ -257,7 +260,7 @@ namespace Dalsavan.RFID
                             Int32 bytesReturned = 0;
 
 
-                            if ( DeviceIoControl( hMSD, IOCTL_GET_COM_PORT_NUMBER, inBuf, InLen, outBuf, outLen, ref bytesReturned, IntPtr.Zero ) == false )
+                            if ( DeviceIoControl( hMSD, IOCTL_GET_COM_PORT_NUMBER, inBuf, InLen, outBuf, outLen * sizeof( Int32 ), ref bytesReturned, IntPtr.Zero ) == false )
                             {
                                 // On failure the driver is expected to leave its error code in
                                 // outBuf[0]. A 0 means no code was written, and it is reported as
@@ -543,9 +546,11 @@ namespace Dalsavan.RFID
             GetLastError();
             // The search is by device name without the colon, e.g. "RFD2", matching the device
             // that Open opens as "RFD2:".
-            if ( FindFirstDevice( searchType, searchParam, ref pDeviceInfo ).ToInt32() == INVALID_HANDLE_VALUE )
+            IntPtr hSearch = FindFirstDevice( searchType, searchParam, ref pDeviceInfo );
+            Marshal.FreeBSTR( searchParam );
+            if ( hSearch.ToInt32() == INVALID_HANDLE_VALUE )
             {
-                int errCode = GetLastError();
+                int errCode = Marshal.GetLastWin32Error();
                 // Error 18 is treated as "no matching device" and returns IntPtr.Zero. Any other
                 // code throws.
                 if ( 18 == errCode )
@@ -561,7 +566,8 @@ namespace Dalsavan.RFID
             {	// found the device, copy results out of driver buffer into a structure for return
 
                 // A non-zero hDevice taken from the filled struct is what CheckStatus treats as
-                // "found". The handle returned by FindFirstDevice is not what this method returns.
+                // "found". The search handle returned by FindFirstDevice is closed here.
+                FindClose( hSearch );
                 return pDeviceInfo.hDevice;
             }
         }
@@ -593,7 +599,7 @@ namespace Dalsavan.RFID
                 Int32 bytesReturned = 0;
 
 
-                if ( DeviceIoControl( hMSD, IOCTL_ENABLE_RFID_CONNECTION, null, 0, outBuf, outLen, ref bytesReturned, IntPtr.Zero ) == false )
+                if ( DeviceIoControl( hMSD, IOCTL_ENABLE_RFID_CONNECTION, null, 0, outBuf, outLen * sizeof( Int32 ), ref bytesReturned, IntPtr.Zero ) == false )
                 {
                     // The handle stays open and _IsEnabled stays false, so a retry goes straight
                     // to the IOCTL.
@@ -627,7 +633,7 @@ namespace Dalsavan.RFID
                 Int32[] outBuf = new Int32[outLen];
                 Int32 bytesReturned = 0;
 
-                if ( DeviceIoControl( hMSD, IOCTL_DISABLE_RFID_CONNECTION, inBuf, InLen, outBuf, outLen, ref bytesReturned, IntPtr.Zero ) == false )
+                if ( DeviceIoControl( hMSD, IOCTL_DISABLE_RFID_CONNECTION, inBuf, InLen, outBuf, outLen * sizeof( Int32 ), ref bytesReturned, IntPtr.Zero ) == false )
                 {
                     // When the disable IOCTL fails, _IsEnabled stays true even though the handle
                     // is now closed.

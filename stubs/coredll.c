@@ -1,11 +1,12 @@
 /*
  * Stand-in for Windows CE's coredll.dll (kernel, device manager and the RFID reader's stream
  * driver), built by coredll.targets into libcoredll.so so that src/RFIDDriver.cs runs on Mono.
- * It holds only the five functions that RFIDDriver imports. It is not the real driver: the
+ * It holds only the six functions that RFIDDriver imports. It is not the real driver: the
  * loaded devices come from the environment variable COREDLL_DEVICES, read at each call, where
  * "RFD1=3,RFD2=5,RFD3" means that RFD1's reader answers on COM3, RFD2's on COM5, and RFD3 is
  * loaded with no reader behind it.
  */
+#include <errno.h>
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
@@ -18,6 +19,7 @@
 #define ERROR_GEN_FAILURE 31
 #define ERROR_SHARING_VIOLATION 32
 #define ERROR_NOT_SUPPORTED 50
+#define ERROR_INSUFFICIENT_BUFFER 122
 
 /* IOCTL codes and RFIDDriverMessages values, as src/RFIDDriver.cs and RFIDDriverMessages.cs
  * define them. */
@@ -29,6 +31,7 @@
 
 #define NAME_LEN 32
 #define MAX_HANDLES 16
+#define SEARCH_HANDLE ((void *)(intptr_t)0x2000)
 
 /* The start of DEVMGR_DEVICE_INFORMATION; the names after it are left alone. */
 struct device_information {
@@ -43,8 +46,9 @@ struct open_handle {
     char device[NAME_LEN];
 };
 
+/* The last error is kept in errno, where Mono reads it after a call with SetLastError. */
 static struct open_handle handles[MAX_HANDLES];
-static int last_error;
+static int open_searches;
 
 /* Copies a UTF-16 name into name, without the colon that ends a stream device's file name. */
 static void to_device_name(const uint16_t *wide, char *name)
@@ -83,7 +87,7 @@ static struct open_handle *find_handle(void *handle)
 {
     intptr_t slot = (intptr_t)handle - 1;
     if (slot < 0 || slot >= MAX_HANDLES || !handles[slot].used) {
-        last_error = ERROR_INVALID_HANDLE;
+        errno = ERROR_INVALID_HANDLE;
         return NULL;
     }
     return &handles[slot];
@@ -99,11 +103,26 @@ void *FindFirstDevice(int searchType, const uint16_t *searchParam, struct device
     to_device_name(searchParam, name);
     place = find_device(name, &port);
     if (place == 0) {
-        last_error = ERROR_NOT_FOUND;
+        errno = ERROR_NOT_FOUND;
         return INVALID_HANDLE_VALUE;
     }
+    if (open_searches == MAX_HANDLES) {
+        errno = ERROR_TOO_MANY_OPEN_FILES;
+        return INVALID_HANDLE_VALUE;
+    }
+    open_searches++;
     info->hDevice = (void *)(intptr_t)(0x1000 + place);
-    return (void *)(intptr_t)(0x2000 + place);
+    return SEARCH_HANDLE;
+}
+
+int FindClose(void *search)
+{
+    if (search != SEARCH_HANDLE || open_searches == 0) {
+        errno = ERROR_INVALID_HANDLE;
+        return 0;
+    }
+    open_searches--;
+    return 1;
 }
 
 void *CreateFile(const uint16_t *fileName, uint32_t desiredAccess, uint32_t shareMode,
@@ -119,19 +138,19 @@ void *CreateFile(const uint16_t *fileName, uint32_t desiredAccess, uint32_t shar
     (void)flagsAndAttributes; (void)templateFile;
     to_device_name(fileName, name);
     if (find_device(name, &port) == 0) {
-        last_error = ERROR_FILE_NOT_FOUND;
+        errno = ERROR_FILE_NOT_FOUND;
         return INVALID_HANDLE_VALUE;
     }
     for (slot = MAX_HANDLES - 1; slot >= 0; slot--) {
         if (!handles[slot].used)
             free_slot = slot;
         else if (strcmp(handles[slot].device, name) == 0 && shareMode == 0) {
-            last_error = ERROR_SHARING_VIOLATION;
+            errno = ERROR_SHARING_VIOLATION;
             return INVALID_HANDLE_VALUE;
         }
     }
     if (free_slot < 0) {
-        last_error = ERROR_TOO_MANY_OPEN_FILES;
+        errno = ERROR_TOO_MANY_OPEN_FILES;
         return INVALID_HANDLE_VALUE;
     }
     handles[free_slot].used = 1;
@@ -140,12 +159,12 @@ void *CreateFile(const uint16_t *fileName, uint32_t desiredAccess, uint32_t shar
     return (void *)(intptr_t)(free_slot + 1);
 }
 
-/* A failure leaves its RFIDDriverMessages code in the output buffer, as the caller expects. */
-static int driver_failure(int32_t *outBuffer, int32_t code)
+/* A failure leaves its RFIDDriverMessages code in the output buffer, when it holds one. */
+static int driver_failure(int32_t *outBuffer, int32_t outBufferSize, int32_t code)
 {
-    if (outBuffer != NULL)
+    if (outBuffer != NULL && outBufferSize >= (int32_t)sizeof(int32_t))
         outBuffer[0] = code;
-    last_error = ERROR_GEN_FAILURE;
+    errno = ERROR_GEN_FAILURE;
     return 0;
 }
 
@@ -156,7 +175,7 @@ int DeviceIoControl(void *device, int32_t ioControlCode, int32_t *inBuffer, int3
     struct open_handle *handle = find_handle(device);
     int port = 0;
 
-    (void)inBuffer; (void)inBufferSize; (void)outBufferSize; (void)overlapped;
+    (void)inBuffer; (void)inBufferSize; (void)overlapped;
     if (handle == NULL)
         return 0;
     find_device(handle->device, &port);
@@ -164,7 +183,7 @@ int DeviceIoControl(void *device, int32_t ioControlCode, int32_t *inBuffer, int3
     switch ((uint32_t)ioControlCode) {
     case IOCTL_ENABLE_RFID_CONNECTION:
         if (port <= 0)
-            return driver_failure(outBuffer, RFID_ERR_READER_CONNECTION);
+            return driver_failure(outBuffer, outBufferSize, RFID_ERR_READER_CONNECTION);
         handle->connected = 1;
         return 1;
     case IOCTL_DISABLE_RFID_CONNECTION:
@@ -172,12 +191,16 @@ int DeviceIoControl(void *device, int32_t ioControlCode, int32_t *inBuffer, int3
         return 1;
     case IOCTL_GET_COM_PORT_NUMBER:
         if (!handle->connected)
-            return driver_failure(outBuffer, RFID_ERR_DRIVER_NOT_ENABLED);
+            return driver_failure(outBuffer, outBufferSize, RFID_ERR_DRIVER_NOT_ENABLED);
+        if (outBufferSize < (int32_t)sizeof(int32_t)) {
+            errno = ERROR_INSUFFICIENT_BUFFER;
+            return 0;
+        }
         outBuffer[0] = port;
         *bytesReturned = sizeof(int32_t);
         return 1;
     default:
-        last_error = ERROR_NOT_SUPPORTED;
+        errno = ERROR_NOT_SUPPORTED;
         return 0;
     }
 }
@@ -193,5 +216,5 @@ int CloseHandle(void *object)
 
 int GetLastError(void)
 {
-    return last_error;
+    return errno;
 }

@@ -53,7 +53,9 @@ namespace Dalsavan.RFID.Tests
         public void IsInstalledNeedsNameConnectionTypeDriverFileAndLoadedDevice()
         {
             FullReader( "RFIDDevice", 1 );
-            Assert.True( new RFIDDriver().IsInstalled );
+            // Each check closes its device search, so checks go on past the stand-in's 16 handles.
+            for ( int check = 0; check < 20; check++ )
+                Assert.True( new RFIDDriver().IsInstalled );
 
             FullReader( "RFIDDevice", 4 );
             Assert.False( new RFIDDriver().IsInstalled );
