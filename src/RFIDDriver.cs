@@ -294,17 +294,15 @@ namespace Dalsavan.RFID
                 if ( IsInstalled == true )
                 {
                     string Reference = string.Empty;
-                    string value = string.Empty;
 
                     // IsInstalled has just opened this same key and read Name from it, so root is
                     // expected to be non-null. A key removed in between would give a
                     // NullReferenceException.
                     using ( RegistryKey root = Registry.LocalMachine.OpenSubKey( "SOFTWARE\\DalsavanMiritix\\" + RFIDDeviceKey ) )
                     {
-                        value = "Name";
                         // The cast needs a string value. A value of another registry type throws
                         // InvalidCastException.
-                        Reference = ( string )root.GetValue( value );
+                        Reference = ( string )root.GetValue( "Name" );
                     }
                     // A missing value raises a plain Exception, not RFIDDriverException.
                     // Frequency, Supplier and Module do the same.
@@ -327,12 +325,10 @@ namespace Dalsavan.RFID
                 if ( IsInstalled == true )
                 {
                     string Frequency = string.Empty;
-                    string value = string.Empty;
 
                     using ( RegistryKey root = Registry.LocalMachine.OpenSubKey( "SOFTWARE\\DalsavanMiritix\\" + RFIDDeviceKey ) )
                     {
-                        value = "FrequencyType";
-                        Frequency = ( string )root.GetValue( value );
+                        Frequency = ( string )root.GetValue( "FrequencyType" );
                     }
                     if ( Frequency == null )
                         throw new Exception( "Impossible to get the frequency" );
@@ -353,12 +349,10 @@ namespace Dalsavan.RFID
                 if ( IsInstalled == true )
                 {
                     string Supplier = string.Empty;
-                    string value = string.Empty;
 
                     using ( RegistryKey root = Registry.LocalMachine.OpenSubKey( "SOFTWARE\\DalsavanMiritix\\" + RFIDDeviceKey ) )
                     {
-                        value = "Supplier";
-                        Supplier = ( string )root.GetValue( value );
+                        Supplier = ( string )root.GetValue( "Supplier" );
                     }
                     if ( Supplier == null )
                         throw new Exception( "Impossible to get the supplier name" );
@@ -376,12 +370,10 @@ namespace Dalsavan.RFID
                 if ( IsInstalled == true )
                 {
                     string ModuleName = string.Empty;
-                    string value = string.Empty;
 
                     using ( RegistryKey root = Registry.LocalMachine.OpenSubKey( "SOFTWARE\\DalsavanMiritix\\" + RFIDDeviceKey ) )
                     {
-                        value = "Module";
-                        ModuleName = ( string )root.GetValue( value );
+                        ModuleName = ( string )root.GetValue( "Module" );
                     }
                     if ( ModuleName == null )
                         throw new Exception( "Impossible to get the RFID module name" );
@@ -414,11 +406,9 @@ namespace Dalsavan.RFID
                 if ( IsInstalled == true )
                 {
                     string Version = string.Empty;
-                    string value = string.Empty;
                     using ( RegistryKey root = Registry.LocalMachine.OpenSubKey( "SOFTWARE\\DalsavanMiritix\\" + RFIDDeviceKey ) )
                     {
-                        value = "DllVersion";
-                        Version = ( string )root.GetValue( value );
+                        Version = ( string )root.GetValue( "DllVersion" );
                         if ( Version == null )
                             throw new RFIDDriverException( RFIDDriverMessages.RFID_ERR_GETTING_INFORMATION );
                     }
@@ -667,10 +657,9 @@ namespace Dalsavan.RFID
                 Reference = ( string )root.GetValue( "Name" );
                 if ( Reference == null )
                     throw new RFIDDriverException( RFIDDriverMessages.RFID_ERR_DRIVER_NOT_INSTALLED );
-                int connection = 0;
                 // Unboxing a missing (null) value throws NullReferenceException. A value that is
                 // not a DWORD throws InvalidCastException.
-                connection = ( int )root.GetValue( "ConnectionType" );
+                int connection = ( int )root.GetValue( "ConnectionType" );
                 string DllName = ( string )root.GetValue( "DllName" );
                 if ( File.Exists( "\\Windows\\" + DllName ) == false )
                     throw new Exception( "'" + DllName + "' not installed" );
